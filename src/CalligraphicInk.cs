@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using DraveZo;
+using VelleVioBase;
 
 namespace VellaNia
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using DraveZo;
+using VelleVioBase;
 
 namespace VellaNia
 {

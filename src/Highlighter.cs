@@ -186,7 +186,7 @@ namespace VellaNia
             Transform(applied);
         }
 
-        internal override bool ValidateHitTest(Point pt)
+        public override bool ValidateHitTest(Point pt)
         {
             // Hit testing uses only this stroke's figures, not the whole shared geometry, so a hit
             // belongs to this stroke alone.
@@ -219,7 +219,7 @@ namespace VellaNia
             _figure.Segments.Add(_segment);
             _pathGeometry.Figures.Add(_figure);
             _pathFigures.Add(_figure);
-            Point[] transformedPoints = Points.Transform(_matrix);
+            Point[] transformedPoints = Extensions.Transform(_matrix, Points);
             _figure.StartPoint = transformedPoints[0];
 
             for (int i = 1; i < Points.Count; i++)

@@ -114,7 +114,7 @@ namespace VellaNia
 			}
 		}
 
-		internal virtual bool ValidateHitTest(Point pt)
+		public virtual bool ValidateHitTest(Point pt)
 		{
 			return true;
 		}

@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace VellaNia.Eraser
 {
-    internal class EraseByCircle
+    public class EraseByCircle
     {
         public static EraseResult Erase(List<InkPoint> points, Point eraserCenter,
                                     int eraserRadius, Rect pointsBound)

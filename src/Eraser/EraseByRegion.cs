@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace VellaNia.Eraser
 {
-    internal class EraseByRegion
+    public class EraseByRegion
     {
         public static EraseResult Erase(List<InkPoint> points,
             Rect annotationBound, Geometry geometry)
