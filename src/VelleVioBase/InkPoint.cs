@@ -17,7 +17,7 @@ namespace VelleVioBase
         private bool _isSet;
 
         public InkPoint(double x, double y)
-            : this(x, y, DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, 0)
+            : this(x, y, DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond, 0)
         {
         }
 
