@@ -16,17 +16,23 @@ namespace VelleVioBase
 
         private bool _isSet;
 
+        /// <summary>
+        /// A point stamped with DateTime.Now.Ticks, the clock and unit that Ink compares its first point with.
+        /// </summary>
         public InkPoint(double x, double y)
-            : this(x, y, DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond, 0)
+            : this(x, y, DateTime.Now.Ticks, 0)
         {
         }
 
+        /// <summary>
+        /// A point stamped with DateTime.Now.Ticks, as InkPoint(double, double).
+        /// </summary>
         public InkPoint(Point point)
             : this(point.X, point.Y)
         {
         }
 
-        /// <param name="timestamp">Time of the point in milliseconds.</param>
+        /// <param name="timestamp">Time of the point as given: the ink layer's event time, which PointRemover takes in milliseconds.</param>
         /// <param name="pressure">Pen pressure; it is not kept.</param>
         public InkPoint(double x, double y, long timestamp, int pressure)
             : this()
