@@ -85,9 +85,8 @@ namespace VellaNia
             if (_figure == null)
             {
                 _figure = new PathFigure();
-                // The first point is placed untransformed, while later points go through the
-                // matrix below.
-                _figure.StartPoint = point.PointData;
+                // The first point goes through the matrix, like the later points below.
+                _figure.StartPoint = _matrix.Transform(point.PointData);
                 _segment = new PolyLineSegment();
                 _figure.Segments.Add(_segment);
                 base.AddPoint(point);
@@ -166,16 +165,10 @@ namespace VellaNia
         public override void Transform(Matrix mat)
         {
             Matrix = mat;
-            // Points stay in untransformed coordinates; the matrix is applied to a copy each time,
-            // so repeated transforms do not compound.
-            Point[] transformedPoints = Points.ToPointArray();
-            _matrix.Transform(transformedPoints);
-            // Assumes the stroke has at least one point and AddPoint has already created the
-            // figure.
-            _figure.StartPoint = transformedPoints[0];
-            // The start point is also the first entry of the new collection, so the line begins
-            // with a zero-length step.
-            _segment.Points = new PointCollection(transformedPoints);
+            // Points stay in untransformed coordinates; RedrawPath applies the matrix to a copy
+            // each time, so repeated transforms do not compound, and it keeps erased gaps as
+            // separate figures.
+            RedrawPath();
         }
 
         public override void ApplyTransform(Matrix mat)

@@ -260,9 +260,8 @@ namespace VellaNia {
                     angle = 180 - angle;
                 }
 
-                // Only the start marker style is checked, so an end cap also turns by 45 when the
-                // start marker is a diamond.
-                if (_markerStart == MarkerStyle.Diamond) {
+                // Each cap checks its own marker style; a diamond is the square turned by 45.
+                if ((style == CapStyle.Start ? _markerStart : _markerEnd) == MarkerStyle.Diamond) {
                     angle += 45;
                 }
 
@@ -492,12 +491,14 @@ namespace VellaNia {
 
         public override void Transform(Matrix mat) {
             if (_startLineCap != null || _endLineCap != null) {
+                // Caps keep their rotation: the old matrix is taken off before the new one is put on.
+                Matrix oldInverse = _matrixInverted;
                 Matrix = mat;
 
                 foreach (UIElement ui in _uiElements) {
 
                     if (ui == _startLineCap || ui == _endLineCap) {
-                        Matrix newMatrix = Matrix.Multiply(ui.RenderTransform.Value, mat);
+                        Matrix newMatrix = Matrix.Multiply(Matrix.Multiply(ui.RenderTransform.Value, oldInverse), mat);
                         ui.RenderTransform = new MatrixTransform(newMatrix);
                     }
                     else {

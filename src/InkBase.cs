@@ -136,11 +136,12 @@ namespace VellaNia
 
 		public virtual Rect GetTransformedBounds()
 		{
-			Point topLeft = _matrix.Transform(new Point(_originalRect.Left, _originalRect.Top));
-			Point bottomRight = _matrix.Transform(new Point(_originalRect.Right, _originalRect.Bottom));
+			// Rect.Transform bounds all four transformed corners, so a rotation or a mirror gives a
+			// normalised box.
+			Rect bounds = Rect.Transform(_originalRect, _matrix);
 
-			return new Rect(topLeft.X - _penWidth / 2, topLeft.Y - _penWidth / 2,
-							bottomRight.X - topLeft.X + _penWidth, bottomRight.Y - topLeft.Y + _penWidth);
+			return new Rect(bounds.X - _penWidth / 2, bounds.Y - _penWidth / 2,
+							bounds.Width + _penWidth, bounds.Height + _penWidth);
 		}
 
 		public virtual void RemoveFromCanvas(Canvas canvas, bool preserveData = false)

@@ -75,8 +75,9 @@ namespace VellaNia
             int ndirection = startAngle < endAngle ? 1 : -1;
 
             double radius = (radiusX > radiusY ? radiusX : radiusY);
-            // The sweep supposed as pie, so step angle should be corrected
-            double step = Math.Asin(stepLength/2 / radius);
+            // The sweep supposed as pie, so step angle should be corrected; a radius below half
+            // the step is capped at a quarter turn
+            double step = Math.Asin(Math.Min(1, stepLength/2 / radius));
             step *= ndirection;
 
             _generatedPoints.Clear();

@@ -43,11 +43,9 @@ namespace VellaNia
 
         public override Rect GetTransformedBounds()
         {
-            Point topLeft = _matrix.Transform(new Point(_originalRect.Left, _originalRect.Top));
-            Point bottomRight = _matrix.Transform(new Point(_originalRect.Right, _originalRect.Bottom));
-            // The Rect is built from two points, so it stays normalised if the matrix flips an
-            // axis.
-            return new Rect(topLeft, bottomRight);
+            // Rect.Transform bounds all four transformed corners, so the box stays normalised and
+            // covers the image under a rotation or skew too.
+            return Rect.Transform(_originalRect, _matrix);
         }
 
         public override void ApplyTransform(Matrix mat)

@@ -107,7 +107,7 @@ namespace VellaNia.Eraser
                 // negative number.
                 if (endPtTranslated.X == beginPtTranslated.X)
                 {
-                    if (beginPtTranslated.X < eraserRadius)
+                    if (Math.Abs(beginPtTranslated.X) < eraserRadius)
                     {
                         double y = Math.Sqrt(Math.Max(0.01,
                                          (compareRadius - beginPtTranslated.X * beginPtTranslated.X)));

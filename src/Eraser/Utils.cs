@@ -407,16 +407,17 @@ namespace VellaNia.Eraser
                 L2 = P2;
                 P2 = temp4;
             }
-            // For a horizontal P, an end of L at that height is taken as the crossing.
+            // For a horizontal P, an end of L at that height and within P's X range is taken as the
+            // crossing.
             if (Near(P1.Y, P2.Y))
             {
-                if (Near(L1.Y, P1.Y))
+                if (Near(L1.Y, P1.Y) && (L1.X >= P1.X) && (L1.X <= P2.X))
                 {
                     ptReturn.X = L1.X;
                     ptReturn.Y = L1.Y;
                     return true;
                 }
-                if (Near(L2.Y, P1.Y))
+                if (Near(L2.Y, P1.Y) && (L2.X >= P1.X) && (L2.X <= P2.X))
                 {
                     ptReturn.X = L2.X;
                     ptReturn.Y = L2.Y;

@@ -96,9 +96,9 @@ namespace VellaNia.Filters
             }
             else
             {
-                // This writes over the third smoothed point with the exact end point. It relies on
-                // the buffer holding three points after the MoveFilter call above.
-                _outputBuffer[2] = pt;
+                // This writes over the last point in the buffer with the exact end point: the third
+                // smoothed point, or the START point when the end arrived with no start.
+                _outputBuffer[_outputBuffer.Count - 1] = pt;
             }
             bStarted = false;
         }

@@ -46,8 +46,7 @@ namespace VellaNia.Filters
         /// Appends a filter to the end of the filter chain
         /// </summary>
         /// <param name="pFilter">
-        /// New filter to append. Set this value to NULL 
-        /// if an existing filter should be removed from the chain
+        /// New filter to append. NULL appends nothing and leaves the chain as it is
         /// </param>
         public void AppendFilter(IPointFilter pFilter)
         {
@@ -69,9 +68,10 @@ namespace VellaNia.Filters
                 curFilter = prevFilter.GetNextFilter();
             }
 
-            // SetNextFilter also sets the appended filter's previous link.
+            // SetNextFilter also sets the appended filter's previous link. The tail stays the end
+            // filter when pFilter is null.
             prevFilter.SetNextFilter(pFilter);
-            _pEndFilter = pFilter;
+            _pEndFilter = pFilter ?? prevFilter;
         }
 
         /// <summary>

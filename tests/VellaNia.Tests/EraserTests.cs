@@ -94,6 +94,10 @@ namespace VellaNia.Tests
             Assert.Equal(Utils.IntersectCode.END_INSIDE,
                 Utils.IntersectPolygon(p1, p2, p3, p4, new Point(0, 5), new Point(50, 5), ref one, ref two));
             Assert.Equal(new Point(40, 5), one);
+            // The start is level with the top edge but left of it, so it is no crossing.
+            Assert.Equal(Utils.IntersectCode.END_INSIDE,
+                Utils.IntersectPolygon(p1, p2, p3, p4, new Point(30, -10), new Point(50, 0), ref one, ref two));
+            Assert.Equal(new Point(40, -5), one);
 
             // Crossing from the right: the first crossing returned is the one nearer the start.
             Assert.Equal(Utils.IntersectCode.INTERSECT_TWICE,

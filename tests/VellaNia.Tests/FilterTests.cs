@@ -30,7 +30,7 @@ namespace VellaNia.Tests
         }
 
         [Fact]
-        public void MovingAverageStartsOnAMoveWithoutAStart()
+        public void MovingAverageStartsOnAMoveOrEndWithoutAStart()
         {
             PointFilterChain chain = new PointFilterChain();
             chain.AppendFilter(new MovingAverageFilter());
@@ -38,6 +38,11 @@ namespace VellaNia.Tests
             chain.MoveFilter(new InkPoint(5, 0));
 
             AssertXs(new[] { 5.0 }, chain.GetOutputBuffer());
+
+            PointFilterChain endOnly = new PointFilterChain();
+            endOnly.AppendFilter(new MovingAverageFilter());
+            endOnly.EndFilter(new InkPoint(7, 0));
+            AssertXs(new[] { 7.0 }, endOnly.GetOutputBuffer());
         }
 
         [Fact]
@@ -61,6 +66,8 @@ namespace VellaNia.Tests
             PointFilterChain chain = new PointFilterChain();
             chain.AppendFilter(new MovingAverageFilter());
             chain.AppendFilter(new IPointFilter());
+            // Appending null leaves the chain, and the filter that collects its output, as they are.
+            chain.AppendFilter(null);
 
             chain.StartFilter(new InkPoint(0, 0));
             chain.MoveFilter(new InkPoint(9, 0));
