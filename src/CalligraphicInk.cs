@@ -17,7 +17,7 @@ namespace VellaNia
         /// Once the active polyline holds this many points, AddPoint starts a new figure so that no
         /// single segment grows without limit.
         /// </summary>
-        private const int SplitThreshhold = 100;
+        private const int SplitThreshold = 100;
 
         private PathFigure _activeFigure;
         private PolyLineSegment _activeSegment;
@@ -137,11 +137,11 @@ namespace VellaNia
             // the first point returns false and starts no figure.
             if (Points.Count >= 2)
             {
-                Point prev = point.PointData;
-                Point last = Points[Points.Count - 2].PointData;
+                Point current = point.PointData;
+                Point previous = Points[Points.Count - 2].PointData;
                 // This also updates _lastPenWidth as a side effect. The local lastPenWidth keeps
                 // the value from before the call so the width change can be detected.
-                AdjustPenSize(ref tempPenSize, last, prev, true);
+                AdjustPenSize(ref tempPenSize, previous, current, true);
             }
             else
             {
@@ -187,7 +187,7 @@ namespace VellaNia
 
         private bool ShouldSplitStroke()
         {
-            return _activeSegment == null || (_activeSegment != null && _activeSegment.Points.Count >= SplitThreshhold);
+            return _activeSegment == null || (_activeSegment != null && _activeSegment.Points.Count >= SplitThreshold);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace VellaNia
         }
 
         /// <summary>
-        /// Completeds the stroke.
+        /// Completes the stroke.
         /// </summary>
         /// <param name="point">The point.</param>
         /// <returns></returns>

@@ -43,13 +43,13 @@ namespace VellaNia
         /// Transforms the specified WPF point using [matrix].
         /// </summary>
         /// <param name="matrix">The matrix.</param>
-        /// <param name="inkPoints">The Ink point.</param>
+        /// <param name="inkPoint">The Ink point.</param>
         /// <returns></returns>
-        public static Point Transform(this Matrix matrix, InkPoint inkPoints)
+        public static Point Transform(this Matrix matrix, InkPoint inkPoint)
         {
             // Uses PointData rather than X and Y, so the result matches what ToPoints and the
             // other overloads read.
-            Point wPoint = inkPoints.PointData;
+            Point wPoint = inkPoint.PointData;
 
             Point result = matrix.Transform(wPoint);
             return result;

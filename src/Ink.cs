@@ -16,7 +16,7 @@ namespace VellaNia {
         /// Above this many points an opaque stroke continues in a new path element, which keeps
         /// each polyline bounded in size.
         /// </summary>
-        private const int SplitThreshhold = 1000;
+        private const int SplitThreshold = 1000;
         private PathFigure _activeFigure = null;
         private PolyLineSegment _activeSegment = null;
         private DoubleCollection _dashArray = null;
@@ -38,7 +38,7 @@ namespace VellaNia {
         /// Holds the first point's timestamp from the last redraw; RedrawPath uses it to tell
         /// whether the stroke start moved later in time.
         /// </summary>
-        long _timestamp_prev_p0 = DateTime.Now.Ticks;
+        long _previousFirstPointTimestamp = DateTime.Now.Ticks;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Ink" /> class.
@@ -319,7 +319,7 @@ namespace VellaNia {
         private bool ShouldSplitStroke() {
             // Translucent strokes never split, because overlapping separate paths would show
             // darker seams.
-            return (_activeSegment == null || (_activeSegment != null && _activeSegment.Points.Count >= SplitThreshhold && _opacity == 1.0));
+            return (_activeSegment == null || (_activeSegment != null && _activeSegment.Points.Count >= SplitThreshold && _opacity == 1.0));
         }
 
         protected virtual int ClearPathElements(List<UIElement> uiElements) {
@@ -372,10 +372,10 @@ namespace VellaNia {
             if (Points.Count > 0) {
                 // A later first-point timestamp means the stroke's start changed, so the end cap
                 // is not rebuilt below.
-                if (Points[0].Timestamp > _timestamp_prev_p0) {
+                if (Points[0].Timestamp > _previousFirstPointTimestamp) {
                     timeStampAscending = false;
                 }
-                _timestamp_prev_p0 = Points[0].Timestamp;
+                _previousFirstPointTimestamp = Points[0].Timestamp;
             }
 
             //If the marker style is anything but none, check to make sure the first point hasn't changed

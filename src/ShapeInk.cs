@@ -45,11 +45,11 @@ namespace VellaNia
                     // Full circles and ellipses are sampled over the whole 0 to 2 pi turn and
                     // closed; any other type is drawn as an open arc from its start angle across
                     // its sweep.
-                    ConvertElllipseToPoints(new Point(eShape.CenterX, eShape.CenterY), eShape.MaxRadius, eShape.MinRadius, EllipseStepLength, 0, 2 * Math.PI, eShape.Orientation, true);
+                    ConvertEllipseToPoints(new Point(eShape.CenterX, eShape.CenterY), eShape.MaxRadius, eShape.MinRadius, EllipseStepLength, 0, 2 * Math.PI, eShape.Orientation, true);
                 }
                 else
                 {
-                    ConvertElllipseToPoints(new Point(eShape.CenterX, eShape.CenterY), eShape.MaxRadius, eShape.MinRadius, EllipseStepLength, eShape.StartAngle, eShape.StartAngle + eShape.SweepAngle, eShape.Orientation, false);
+                    ConvertEllipseToPoints(new Point(eShape.CenterX, eShape.CenterY), eShape.MaxRadius, eShape.MinRadius, EllipseStepLength, eShape.StartAngle, eShape.StartAngle + eShape.SweepAngle, eShape.Orientation, false);
                 }
 
             }
@@ -66,7 +66,7 @@ namespace VellaNia
             }
         }
 
-        private void ConvertElllipseToPoints(Point center, double radiusX, double radiusY, double stepLength, double startAngle, double endAngle, double rotation, bool bClosePath)
+        private void ConvertEllipseToPoints(Point center, double radiusX, double radiusY, double stepLength, double startAngle, double endAngle, double rotation, bool bClosePath)
         {
             // Zero or negative radii, a non-positive step, or an empty sweep leave no points.
             if (radiusX <= 0 || radiusY <= 0 || stepLength <= 0 || (startAngle == endAngle))

@@ -379,9 +379,9 @@ namespace VellaNia.Eraser
             }
             if (L1.X > L2.X)
             {
-                Point temp2 = L1;
+                Point temp = L1;
                 L1 = L2;
-                L2 = temp2;
+                L2 = temp;
             }
             double minPY = Math.Min(P1.Y, P2.Y);
             double maxPY = Math.Max(P1.Y, P2.Y);
@@ -400,12 +400,12 @@ namespace VellaNia.Eraser
             // below without dividing by zero.
             if (Near(L1.X, L2.X))
             {
-                Point temp3 = P1;
+                Point oldP1 = P1;
                 P1 = L1;
-                L1 = temp3;
-                Point temp4 = L2;
+                L1 = oldP1;
+                Point oldL2 = L2;
                 L2 = P2;
-                P2 = temp4;
+                P2 = oldL2;
             }
             // For a horizontal P, an end of L at that height and within P's X range is taken as the
             // crossing.
@@ -467,17 +467,17 @@ namespace VellaNia.Eraser
         }
 
         /// <summary>
-        /// Builds the quad swept by a round eraser of radius fEraserRadius moving from ptOne to
+        /// Builds the quad swept by a round eraser of radius eraserRadius moving from ptOne to
         /// ptTwo. Each end is pushed out sideways by the radius. Equal points give a length of 0,
         /// and the resulting NaN coordinates make every later test fail.
         /// </summary>
-        public static List<Point> FindAreaToErase(Point ptOne, Point ptTwo, int fEraserRadius)
+        public static List<Point> FindAreaToErase(Point ptOne, Point ptTwo, int eraserRadius)
         {
             List<Point> area = new List<Point>();
             double length = Math.Sqrt(DistanceSquared(ptOne, ptTwo));
             double directionX = (ptOne.X - ptTwo.X) / length;
             double directionY = (ptOne.Y - ptTwo.Y) / length;
-            double offsetX = fEraserRadius;
+            double offsetX = eraserRadius;
             double offsetY = offsetX;
             offsetX *= directionY;
             offsetY *= directionX;
