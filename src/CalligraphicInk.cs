@@ -422,8 +422,6 @@ namespace VellaNia
                 fStartThickness = fEndThickness;
             }
 
-            pts = null;
-
             return segments;
         }
 
@@ -465,14 +463,14 @@ namespace VellaNia
                 float ax = (float)(pPoints[2].X - pPoints[0].X) * 0.5f;
                 float bx = (float)(pPoints[3].X - pPoints[1].X) * 0.5f;
                 float cx = (float)(pPoints[1].X);
-                float dx = (float)(ax);
+                float dx = ax;
                 float ex = (float)(-3.0 * pPoints[1].X - 2.0f * ax + 3.0 * pPoints[2].X - bx);
                 float fx = (float)(2.0f * pPoints[1].X + ax - 2.0f * pPoints[2].X + bx);
 
                 float ay = (float)((pPoints[2].Y - pPoints[0].Y) * 0.5f);
                 float by = (float)((pPoints[3].Y - pPoints[1].Y) * 0.5f);
                 float cy = (float)(pPoints[1].Y);
-                float dy = (float)(ay);
+                float dy = ay;
                 float ey = (float)(-3.0 * pPoints[1].Y - 2.0 * ay + 3.0 * pPoints[2].Y - by);
                 float fy = (float)(2.0 * pPoints[1].Y + ay - 2.0 * pPoints[2].Y + by);
 
@@ -622,7 +620,7 @@ namespace VellaNia
                              (FILLING_CIRCLE_DOTPRODUCT)))
                         {
                             // Create arc segment.
-                            var angle2 = (float)Math.Atan2(segments[j].fDy, (double)segments[j].fDx) * 180f / 3.1415927f;
+                            var angle2 = (float)Math.Atan2(segments[j].fDy, segments[j].fDx) * 180f / 3.1415927f;
                             var tPt3 = new Point(
                         segments[j].pTo.X + fLarge * Math.Cos(angle2 * Math.PI / 180.0),
                         segments[j].pTo.Y + fLarge * Math.Sin(angle2 * Math.PI / 180.0)
@@ -650,7 +648,7 @@ namespace VellaNia
                 }
 
                 // Ending endpoint arc.
-                float fAngle2 = (float)Math.Atan2(-segments[j].fDy, -(double)segments[j].fDx) * 180f / 3.1415927f;
+                float fAngle2 = (float)Math.Atan2(-segments[j].fDy, -segments[j].fDx) * 180f / 3.1415927f;
                 var tPt1 = segments[j].fThickness;
                 var tPt5 = new Point(
                     segments[j].pTo.X + tPt1 * 0.5f * Math.Cos(fAngle2 * Math.PI / 180.0),
@@ -722,7 +720,7 @@ namespace VellaNia
             }
 
             // Calculate t-values to match segment length.
-            var fSegmentIncrement = 1.0f / (float)(FILTER_LENGTH - 1);
+            var fSegmentIncrement = 1.0f / (FILTER_LENGTH - 1);
 
             // Calculate the coefficients.
             var mC = new double[FILTER_LENGTH, FILTER_LENGTH];
@@ -762,15 +760,11 @@ namespace VellaNia
                             avg.X += (float)(mC[k, j] * tPts[j].X);
                             avg.Y += (float)mC[k, j] * tPts[j].Y;
                         }
-                        InkPoint newPoint = Points[i + k];
-                        newPoint = avg;
                         Points.RemoveAt(i + k);
-                        Points.Insert(i + k, newPoint);
+                        Points.Insert(i + k, avg);
                     }
                 }
             }
-
-            tPts = null;
         }
 
         /// <summary>

@@ -67,9 +67,6 @@ namespace VellaNia
         /// <param name="drawingContext">The drawing context.</param>
         protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
         {
-            // This rectangle is not used by the drawing below.
-            Rect adornedElementRect = new Rect(this.AdornedElement.DesiredSize);
-
             SolidColorBrush renderBrush = new SolidColorBrush(Colors.White);
             // The fill becomes more transparent once erasing has started, so the ink under the
             // cursor stays visible.

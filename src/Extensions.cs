@@ -49,10 +49,7 @@ namespace VellaNia
         {
             // Uses PointData rather than X and Y, so the result matches what ToPoints and the
             // other overloads read.
-            Point wPoint = inkPoint.PointData;
-
-            Point result = matrix.Transform(wPoint);
-            return result;
+            return matrix.Transform(inkPoint.PointData);
         }
 
         /// <summary>

@@ -242,8 +242,7 @@ namespace VellaNia
         {
             // The new stroke joins the same shared map, so it reuses the Path if the colour and
             // width still match.
-            Highlighter ret =  new Highlighter(_color, _penWidth, _existingHighlighters);
-            return ret;
+            return new Highlighter(_color, _penWidth, _existingHighlighters);
         }
 
         public override System.Windows.Ink.Stroke ToStroke()

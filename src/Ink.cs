@@ -211,7 +211,6 @@ namespace VellaNia {
                 // diamond.
                 case MarkerStyle.Diamond:
                     double halfPenWidth = _penWidth / 2;
-                    Point topLeft = new Point(point.PointData.X - halfPenWidth, point.PointData.Y - halfPenWidth);
                     geometry = new RectangleGeometry(new Rect(point.PointData.X - halfPenWidth, point.PointData.Y - halfPenWidth, _penWidth, _penWidth));
 
                     break;

@@ -73,9 +73,7 @@ namespace VellaNia
 		
         public override bool CompleteStroke(VelleVioBase.InkPoint point)
         {
-            bool bRet = base.CompleteStroke(point);
-
-            return bRet;
+            return base.CompleteStroke(point);
         }
 
 		public override void RemoveFromCanvas(Canvas canvas, bool preserveData = false)

@@ -177,11 +177,11 @@ namespace VellaNia.Eraser
             bool leftOfSecond = IsToTheLeft(P2, P3, T1);
             bool leftOfThird = IsToTheLeft(P3, P4, T1);
             bool leftOfFourth = IsToTheLeft(P4, P1, T1);
-            bool allLeft = ((leftOfFirst & leftOfSecond) & leftOfThird) & leftOfFourth;
-            bool allRight = ((!leftOfFirst && !leftOfSecond) && !leftOfThird) && !leftOfFourth;
+            bool allLeft = leftOfFirst && leftOfSecond && leftOfThird && leftOfFourth;
+            bool allRight = !leftOfFirst && !leftOfSecond && !leftOfThird && !leftOfFourth;
             // A point on the boundary can give mixed sides, so the edge test is only run when
             // edges should count as inside.
-            if ((!allLeft && !allRight) && bIncludeEdge)
+            if (!allLeft && !allRight && bIncludeEdge)
             {
                 List<Point> pPolygonPoints = new List<Point>();
                 pPolygonPoints.Add(P1);
@@ -190,7 +190,7 @@ namespace VellaNia.Eraser
                 pPolygonPoints.Add(P4);
                 return IsPointOnPolygonEdge(pPolygonPoints, T1);
             }
-            return (allLeft | allRight);
+            return allLeft || allRight;
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace VellaNia.Eraser
         /// </summary>
         public static bool Near(double a, double b)
         {
-            return (Math.Abs((double) (a - b)) < 0.0001);
+            return (Math.Abs(a - b) < 0.0001);
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace VellaNia.Eraser
             Rect rect = new Rect(ptSeg1, ptSeg2);
             double width = rect.Width;
             double height = rect.Height;
-            rect.Inflate((double) (((double) iThickness) / 2.0), (double) (((double) iThickness) / 2.0));
+            rect.Inflate(iThickness / 2.0, iThickness / 2.0);
             if (!rect.Contains(ptTest))
             {
                 return false;
@@ -286,7 +286,7 @@ namespace VellaNia.Eraser
             double angle = Math.Atan(width / height);
             // Turns the half thickness measured across the line into a shift of the Y intercept,
             // using the angle worked out from the box's width and height.
-            double offset = (((double) iThickness) / 2.0) / Math.Sin(angle);
+            double offset = (iThickness / 2.0) / Math.Sin(angle);
             double upperIntercept = intercept + offset;
             double lowerIntercept = intercept - offset;
             return ((testIntercept <= upperIntercept) && (testIntercept >= lowerIntercept));
@@ -388,11 +388,11 @@ namespace VellaNia.Eraser
             double minLY = Math.Min(L1.Y, L2.Y);
             double maxLY = Math.Max(L1.Y, L2.Y);
             // Fast reject when the bounding boxes do not overlap.
-            if ((((P2.X < L1.X) || (P1.X > L2.X)) || (minLY > maxPY)) || (minPY > maxLY))
+            if (P2.X < L1.X || P1.X > L2.X || minLY > maxPY || minPY > maxLY)
             {
                 return false;
             }
-            if ((Near(P1.X, P2.X) && Near(L1.X, L2.X)) && !Near(L1.X, P1.X))
+            if (Near(P1.X, P2.X) && Near(L1.X, L2.X) && !Near(L1.X, P1.X))
             {
                 return false;
             }
@@ -440,7 +440,7 @@ namespace VellaNia.Eraser
                     return false;
                 }
                 double x = (lineIntercept - segmentIntercept) / (segmentSlope - lineSlope);
-                if ((((x < P1.X) || (x < L1.X)) || (x > P2.X)) || (x > L2.X))
+                if (x < P1.X || x < L1.X || x > P2.X || x > L2.X)
                 {
                     return false;
                 }

@@ -47,7 +47,7 @@ namespace VellaNia.Filters
             if (pps > 0)
             {
                 // 1 sec / number of points over that second = max time between two given points
-                _maxTimeThreshold = ((float)1000) / ((float)pps);
+                _maxTimeThreshold = 1000f / pps;
             }
             else
             {
