@@ -31,7 +31,7 @@ namespace VellaNia
         /// Pi divided by eight; orientation sectors below are multiples of this, each 22.5 degrees
         /// wide.
         /// </summary>
-        private const double   EighthPI                = 0.39269908169872414;
+        private const double   EighthPI                = Math.PI / 8;
 
         public double FadeTimeSeconds
         {
