@@ -649,16 +649,16 @@ namespace VellaNia
 
                 // Ending endpoint arc.
                 float fAngle2 = (float)Math.Atan2(-segments[j].fDy, -segments[j].fDx) * 180f / 3.1415927f;
-                var tPt1 = segments[j].fThickness;
+                var thickness2 = segments[j].fThickness;
                 var tPt5 = new Point(
-                    segments[j].pTo.X + tPt1 * 0.5f * Math.Cos(fAngle2 * Math.PI / 180.0),
-                    segments[j].pTo.Y + tPt1 * 0.5f * Math.Sin(fAngle2 * Math.PI / 180.0)
+                    segments[j].pTo.X + thickness2 * 0.5f * Math.Cos(fAngle2 * Math.PI / 180.0),
+                    segments[j].pTo.Y + thickness2 * 0.5f * Math.Sin(fAngle2 * Math.PI / 180.0)
                     );
                 double from2 = fAngle2 + (ENDPOINT_ARC_DEGREES);
                 var tPt6 = new Point
                 (
-                    segments[j].pTo.X + tPt1 * 0.5f * Math.Cos(from2 * Math.PI / 180.0),
-                    segments[j].pTo.Y + tPt1 * 0.5f * Math.Sin(from2 * Math.PI / 180.0)
+                    segments[j].pTo.X + thickness2 * 0.5f * Math.Cos(from2 * Math.PI / 180.0),
+                    segments[j].pTo.Y + thickness2 * 0.5f * Math.Sin(from2 * Math.PI / 180.0)
                 );
 
                 figure.Segments.Add(new LineSegment(
@@ -667,7 +667,7 @@ namespace VellaNia
 
                 figure.Segments.Add(new ArcSegment(
                             tPt6,
-                            new Size(tPt1 * 0.5f, tPt1 * 0.5f),
+                            new Size(thickness2 * 0.5f, thickness2 * 0.5f),
                             0.0,
                             true,
                             SweepDirection.Clockwise,
